@@ -1092,7 +1092,6 @@ public class MainForm : Form
     /// </summary>
     private void ConfigureResultHighlightBox(TextBox textBox, int row)
     {
-        ConfigureResultBox(textBox, row);
         textBox.BackColor = Color.FromArgb(236, 244, 255);
         textBox.Font = new Font("Segoe UI Semibold", 11F, FontStyle.Bold, GraphicsUnit.Point);
         textBox.ForeColor = Color.FromArgb(36, 54, 76);
@@ -1233,8 +1232,10 @@ public class MainForm : Form
             try
             {
                 File.WriteAllText(temporary, JsonSerializer.Serialize(inputs));
-                // Replaces the settings file in one move with overwrite allowed.
-                File.Move(temporary, target, true);
+                // Replaces an existing settings file in one step, or moves the temporary file into
+                // place when there is none yet.
+                if (File.Exists(target)) File.Replace(temporary, target, null);
+                else File.Move(temporary, target);
                 _savePending = false;
             }
             finally
