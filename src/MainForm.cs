@@ -683,6 +683,7 @@ public class MainForm : Form
         chk1.Size = new Size(104, 24);
         chk1.TabIndex = 3;
         chk1.Text = "Block 1";
+        ConfigureCheckbox(chk1, 1);
         // 
         // dtpKommt1
         // 
@@ -690,6 +691,7 @@ public class MainForm : Form
         dtpKommt1.Name = "dtpKommt1";
         dtpKommt1.Size = new Size(147, 25);
         dtpKommt1.TabIndex = 4;
+        ConfigurePicker(dtpKommt1, 1, 1);
         // 
         // dtpGeht1
         // 
@@ -697,6 +699,7 @@ public class MainForm : Form
         dtpGeht1.Name = "dtpGeht1";
         dtpGeht1.Size = new Size(148, 25);
         dtpGeht1.TabIndex = 5;
+        ConfigurePicker(dtpGeht1, 2, 1);
         // 
         // chk2
         // 
@@ -705,6 +708,7 @@ public class MainForm : Form
         chk2.Size = new Size(104, 24);
         chk2.TabIndex = 6;
         chk2.Text = "Block 2";
+        ConfigureCheckbox(chk2, 2);
         // 
         // dtpKommt2
         // 
@@ -712,6 +716,7 @@ public class MainForm : Form
         dtpKommt2.Name = "dtpKommt2";
         dtpKommt2.Size = new Size(147, 25);
         dtpKommt2.TabIndex = 7;
+        ConfigurePicker(dtpKommt2, 1, 2);
         // 
         // dtpGeht2
         // 
@@ -719,6 +724,7 @@ public class MainForm : Form
         dtpGeht2.Name = "dtpGeht2";
         dtpGeht2.Size = new Size(148, 25);
         dtpGeht2.TabIndex = 8;
+        ConfigurePicker(dtpGeht2, 2, 2);
         // 
         // chk3
         // 
@@ -727,6 +733,7 @@ public class MainForm : Form
         chk3.Size = new Size(104, 24);
         chk3.TabIndex = 9;
         chk3.Text = "Block 3";
+        ConfigureCheckbox(chk3, 3);
         // 
         // dtpKommt3
         // 
@@ -734,6 +741,7 @@ public class MainForm : Form
         dtpKommt3.Name = "dtpKommt3";
         dtpKommt3.Size = new Size(147, 25);
         dtpKommt3.TabIndex = 10;
+        ConfigurePicker(dtpKommt3, 1, 3);
         // 
         // dtpGeht3
         // 
@@ -741,6 +749,7 @@ public class MainForm : Form
         dtpGeht3.Name = "dtpGeht3";
         dtpGeht3.Size = new Size(148, 25);
         dtpGeht3.TabIndex = 11;
+        ConfigurePicker(dtpGeht3, 2, 3);
         // 
         // chk4
         // 
@@ -749,6 +758,7 @@ public class MainForm : Form
         chk4.Size = new Size(104, 24);
         chk4.TabIndex = 12;
         chk4.Text = "Block 4";
+        ConfigureCheckbox(chk4, 4);
         // 
         // dtpKommt4
         // 
@@ -756,6 +766,7 @@ public class MainForm : Form
         dtpKommt4.Name = "dtpKommt4";
         dtpKommt4.Size = new Size(147, 25);
         dtpKommt4.TabIndex = 13;
+        ConfigurePicker(dtpKommt4, 1, 4);
         // 
         // dtpGeht4
         // 
@@ -763,6 +774,7 @@ public class MainForm : Form
         dtpGeht4.Name = "dtpGeht4";
         dtpGeht4.Size = new Size(148, 25);
         dtpGeht4.TabIndex = 14;
+        ConfigurePicker(dtpGeht4, 2, 4);
         // 
         // chk5
         // 
@@ -771,6 +783,7 @@ public class MainForm : Form
         chk5.Size = new Size(104, 24);
         chk5.TabIndex = 15;
         chk5.Text = "Block 5";
+        ConfigureCheckbox(chk5, 5);
         // 
         // dtpKommt5
         // 
@@ -778,6 +791,7 @@ public class MainForm : Form
         dtpKommt5.Name = "dtpKommt5";
         dtpKommt5.Size = new Size(147, 25);
         dtpKommt5.TabIndex = 16;
+        ConfigurePicker(dtpKommt5, 1, 5);
         // 
         // dtpGeht5
         // 
@@ -785,6 +799,7 @@ public class MainForm : Form
         dtpGeht5.Name = "dtpGeht5";
         dtpGeht5.Size = new Size(148, 25);
         dtpGeht5.TabIndex = 17;
+        ConfigurePicker(dtpGeht5, 2, 5);
         // 
         // groupVorgaben
         // 
@@ -848,6 +863,7 @@ public class MainForm : Form
         dtpSollArbeitszeit.Name = "dtpSollArbeitszeit";
         dtpSollArbeitszeit.Size = new Size(145, 25);
         dtpSollArbeitszeit.TabIndex = 2;
+        ConfigureCompactPicker(dtpSollArbeitszeit);
         // 
         // dtpMindestpause
         // 
@@ -855,6 +871,7 @@ public class MainForm : Form
         dtpMindestpause.Name = "dtpMindestpause";
         dtpMindestpause.Size = new Size(145, 25);
         dtpMindestpause.TabIndex = 3;
+        ConfigureCompactPicker(dtpMindestpause);
         // 
         // flowButtons
         // 
@@ -935,6 +952,7 @@ public class MainForm : Form
         lblArbeitszeit.Name = "lblArbeitszeit";
         lblArbeitszeit.Size = new Size(100, 23);
         lblArbeitszeit.TabIndex = 0;
+        ConfigureResultLabel(lblArbeitszeit, "Arbeitszeit", 0);
         // 
         // lblIstPause
         // 
@@ -942,6 +960,7 @@ public class MainForm : Form
         lblIstPause.Name = "lblIstPause";
         lblIstPause.Size = new Size(100, 23);
         lblIstPause.TabIndex = 1;
+        ConfigureResultLabel(lblIstPause, "Ist-Pause", 1);
         // 
         // lblDifferenz
         // 
@@ -949,6 +968,7 @@ public class MainForm : Form
         lblDifferenz.Name = "lblDifferenz";
         lblDifferenz.Size = new Size(100, 23);
         lblDifferenz.TabIndex = 2;
+        ConfigureResultLabel(lblDifferenz, "Differenz", 2);
         // 
         // lblFeierabend
         // 
@@ -956,6 +976,7 @@ public class MainForm : Form
         lblFeierabend.Name = "lblFeierabend";
         lblFeierabend.Size = new Size(100, 23);
         lblFeierabend.TabIndex = 3;
+        ConfigureResultLabel(lblFeierabend, "Feierabend", 3);
         // 
         // lblGenauGehen
         // 
@@ -963,6 +984,7 @@ public class MainForm : Form
         lblGenauGehen.Name = "lblGenauGehen";
         lblGenauGehen.Size = new Size(100, 23);
         lblGenauGehen.TabIndex = 4;
+        ConfigureResultLabel(lblGenauGehen, "Genau gehen", 4);
         // 
         // txtArbeitszeit
         // 
@@ -970,6 +992,7 @@ public class MainForm : Form
         txtArbeitszeit.Name = "txtArbeitszeit";
         txtArbeitszeit.Size = new Size(100, 25);
         txtArbeitszeit.TabIndex = 5;
+        ConfigureResultBox(txtArbeitszeit, 0);
         // 
         // txtPause
         // 
@@ -977,6 +1000,7 @@ public class MainForm : Form
         txtPause.Name = "txtPause";
         txtPause.Size = new Size(100, 25);
         txtPause.TabIndex = 6;
+        ConfigureResultBox(txtPause, 1);
         // 
         // txtDifferenz
         // 
@@ -984,6 +1008,7 @@ public class MainForm : Form
         txtDifferenz.Name = "txtDifferenz";
         txtDifferenz.Size = new Size(100, 25);
         txtDifferenz.TabIndex = 7;
+        ConfigureResultBox(txtDifferenz, 2);
         // 
         // txtFeierabend
         // 
@@ -991,6 +1016,7 @@ public class MainForm : Form
         txtFeierabend.Name = "txtFeierabend";
         txtFeierabend.Size = new Size(100, 25);
         txtFeierabend.TabIndex = 8;
+        ConfigureResultBox(txtFeierabend, 3);
         // 
         // txtGenauGehen
         // 
@@ -998,6 +1024,7 @@ public class MainForm : Form
         txtGenauGehen.Name = "txtGenauGehen";
         txtGenauGehen.Size = new Size(100, 25);
         txtGenauGehen.TabIndex = 9;
+        ConfigureResultHighlightBox(txtGenauGehen, 4);
         // 
         // lblStatus
         // 
@@ -1092,6 +1119,7 @@ public class MainForm : Form
     /// </summary>
     private void ConfigureResultHighlightBox(TextBox textBox, int row)
     {
+        ConfigureResultBox(textBox, row);
         textBox.BackColor = Color.FromArgb(236, 244, 255);
         textBox.Font = new Font("Segoe UI Semibold", 11F, FontStyle.Bold, GraphicsUnit.Point);
         textBox.ForeColor = Color.FromArgb(36, 54, 76);
