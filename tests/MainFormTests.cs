@@ -68,6 +68,10 @@ public sealed class MainFormTests : IDisposable
 
         Assert.Equal(["08:00", "01:00", "+00:00", "15:30", "16:00"], ResultBoxes.Select(name => Text(form, name)));
         Assert.Equal("Ziel erreicht. Du bist 00:00 über Soll.", Text(form, "lblStatus"));
+        // Each result row has its caption, and its box cannot be overwritten.
+        Assert.Equal(["Arbeitszeit", "Ist-Pause", "Differenz", "Feierabend", "Genau gehen"],
+            new[] { "lblArbeitszeit", "lblIstPause", "lblDifferenz", "lblFeierabend", "lblGenauGehen" }.Select(name => Text(form, name)));
+        Assert.All(ResultBoxes, name => Assert.True(Find<TextBox>(form, name).ReadOnly));
     }
 
     [Theory]
