@@ -229,12 +229,12 @@ public class MainForm : Form
         dtpGeht1.Value = DateTime.Today.Add(new TimeSpan(12, 0, 0));
         dtpKommt2.Value = DateTime.Today.Add(new TimeSpan(12, 30, 0));
         dtpGeht2.Value = DateTime.Today.Add(new TimeSpan(14, 30, 0));
-        dtpKommt3.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
-        dtpGeht3.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
-        dtpKommt4.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
-        dtpGeht4.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
-        dtpKommt5.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
-        dtpGeht5.Value = DateTime.Today.Add(new TimeSpan(0,0,0));
+        dtpKommt3.Value = DateTime.Today.Add(TimeSpan.Zero);
+        dtpGeht3.Value = DateTime.Today.Add(TimeSpan.Zero);
+        dtpKommt4.Value = DateTime.Today.Add(TimeSpan.Zero);
+        dtpGeht4.Value = DateTime.Today.Add(TimeSpan.Zero);
+        dtpKommt5.Value = DateTime.Today.Add(TimeSpan.Zero);
+        dtpGeht5.Value = DateTime.Today.Add(TimeSpan.Zero);
 
         dtpSollArbeitszeit.Value = DateTime.Today.Add(new TimeSpan(8, 0, 0));
         dtpMindestpause.Value = DateTime.Today.Add(new TimeSpan(0, 30, 0));
