@@ -309,29 +309,28 @@ public class MainForm : Form
 
             // The break counted is the larger of the real gaps and the minimum, so a 00:15 gap
             // with a 00:30 minimum still deducts 00:30.
-            TimeSpan ausgewieseneZeit = gapTime >= mindestpause ? gapTime : mindestpause;
+            TimeSpan ausgewiesenePause = gapTime >= mindestpause ? gapTime : mindestpause;
             TimeSpan spanBegin = intervals.Last().End - intervals.First().Start;
             // Worked time is first start to last end minus that break, floored at zero when the
             // break exceeds the span.
-            TimeSpan arbeitszeit = spanBegin - ausgewieseneZeit;
+            TimeSpan arbeitszeit = spanBegin - ausgewiesenePause;
             if (arbeitszeit < TimeSpan.Zero)
             {
                 arbeitszeit = TimeSpan.Zero;
             }
 
             DateTime earliestStart = intervals.First().Start;
-            TimeSpan physischePause = gapTime >= mindestpause ? gapTime : mindestpause;
 
             // Both leaving times start from the earliest block. The first always adds the minimum
             // break; the second adds the larger counted break, so it is later only when real gaps
             // exceed the minimum.
             DateTime feierabend = earliestStart + sollArbeitszeit + mindestpause;
-            DateTime genauGehen = earliestStart + sollArbeitszeit + physischePause;
+            DateTime genauGehen = earliestStart + sollArbeitszeit + ausgewiesenePause;
 
             TimeSpan differenz = arbeitszeit - sollArbeitszeit;
 
             txtArbeitszeit.Text = Format(arbeitszeit);
-            txtPause.Text = Format(physischePause);
+            txtPause.Text = Format(ausgewiesenePause);
             // The sign is chosen separately and the magnitude formatted from Duration, so a
             // shortfall of 45 minutes shows as -00:45.
             txtDifferenz.Text = (differenz >= TimeSpan.Zero ? "+" : "-") + Format(differenz.Duration());
@@ -340,7 +339,7 @@ public class MainForm : Form
 
             // Break still owed: the counted break minus the real gaps, e.g. 00:30 − 00:15 = 00:15,
             // and zero once the gaps cover the minimum.
-            TimeSpan pauseDiff = physischePause - gapTime;
+            TimeSpan pauseDiff = ausgewiesenePause - gapTime;
             if (pauseDiff < TimeSpan.Zero)
             {
                 pauseDiff = TimeSpan.Zero;
