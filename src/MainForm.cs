@@ -310,10 +310,10 @@ public class MainForm : Form
             // The break counted is the larger of the real gaps and the minimum, so a 00:15 gap
             // with a 00:30 minimum still deducts 00:30.
             TimeSpan ausgewiesenePause = gapTime >= mindestpause ? gapTime : mindestpause;
-            TimeSpan spanBegin = intervals.Last().End - intervals.First().Start;
+            TimeSpan span = intervals.Last().End - intervals.First().Start;
             // Worked time is first start to last end minus that break, floored at zero when the
             // break exceeds the span.
-            TimeSpan arbeitszeit = spanBegin - ausgewiesenePause;
+            TimeSpan arbeitszeit = span - ausgewiesenePause;
             if (arbeitszeit < TimeSpan.Zero)
             {
                 arbeitszeit = TimeSpan.Zero;
